@@ -9,7 +9,7 @@ public class ProgramTests
     {
         string folder = Directory.CreateTempSubdirectory().FullName;
         Directory.CreateDirectory(folder + "/XSLT_TEST");
-        foreach (string file in Directory.GetFiles(Root + "/001_LoadXSLTDLL/XSLT_TEST", "*.xslt"))
+        foreach (string file in Directory.GetFiles(Root + "/LoadXSLTDLL/XSLT_TEST", "*.xslt"))
             File.Copy(file, folder + "/XSLT_TEST/" + Path.GetFileName(file));
         return (folder, Generate(folder + "/XSLT_TEST/", "MyXSLT.dll"));
     });
@@ -25,7 +25,7 @@ public class ProgramTests
     }
 
     static string Generate(params string[] args) =>
-        Run(Path.GetTempPath(), "dotnet", [Root + "/002_GenerateXSLTBatch/bin/Debug/net10.0/GenerateXSLTBatch.dll", .. args]);
+        Run(Path.GetTempPath(), "dotnet", [Root + "/GenerateXSLTBatch/bin/Debug/net10.0/GenerateXSLTBatch.dll", .. args]);
 
     [Fact]
     public void GenerateXSLTBatchLeavesTheNamedDllAlone()
@@ -43,8 +43,8 @@ public class ProgramTests
     {
         string folder = Sample.Value.Folder;
         File.Copy(folder + "/XSLT_TEST/MyXSLT.dll", folder + "/MyXSLT.dll");
-        File.Copy(Root + "/001_LoadXSLTDLL/bin/Debug/net48/LoadXSLTDLL.exe", folder + "/LoadXSLTDLL.exe");
-        File.Copy(Root + "/001_LoadXSLTDLL/books.xml", folder + "/books.xml");
+        File.Copy(Root + "/LoadXSLTDLL/bin/Debug/net48/LoadXSLTDLL.exe", folder + "/LoadXSLTDLL.exe");
+        File.Copy(Root + "/LoadXSLTDLL/books.xml", folder + "/books.xml");
         Run(folder, "mono", "LoadXSLTDLL.exe");
         string html20 = File.ReadAllText(folder + "/20Per_discount_books.html");
         string html10 = File.ReadAllText(folder + "/10Per_discount_books.html");
