@@ -17,7 +17,7 @@ namespace GenerateXSLTBatch
             }
             string path = args[0];
             string dllName = args[1];
-            bool isValidInput = __validateInput(path, dllName);
+            bool isValidInput = ValidateInput(path, dllName);
             if (!isValidInput)
             {
                 Console.WriteLine("XSLT Path or DLL naming convension is mismatch. \nRun the tool with 2 arguments. \nFor example\n\t CompileXSLT.exe C:\\XSLT_TEST\\ XSLTDLL.dll");
@@ -27,18 +27,18 @@ namespace GenerateXSLTBatch
             string exeBatName = "DLL.bat";
             try
             {
-                string currentPath = __getCurrentAssemblyPath();
+                string currentPath = GetCurrentAssemblyPath();
                 string xsltcPath = currentPath + @"\xsltc.exe";
                 string iLMergePath = currentPath + @"\ILMerge.exe";
                 Console.WriteLine("Clean up all DLLs...");
-                __cleanUpDLLsExceptOne(path, "", "*.dll");
+                CleanUpDLLsExceptOne(path, "", "*.dll");
 
                 Console.WriteLine("Compiling XSLT files...");
                 StreamWriter tempFile = File.CreateText(path + @"\" + batName);
-                StringBuilder sbLine = new StringBuilder(__quote(xsltcPath));
+                StringBuilder sbLine = new StringBuilder(Quote(xsltcPath));
                 sbLine.Append(@" /settings:script+");
-                sbLine = __constructCommandLine(path, sbLine, "*.xslt");
-                sbLine.Append(@" /out:" + __quote(dllName) + " ");
+                sbLine = ConstructCommandLine(path, sbLine, "*.xslt");
+                sbLine.Append(@" /out:" + Quote(dllName) + " ");
                 tempFile.WriteLine(sbLine.ToString());
                 tempFile.Close();
                 FileInfo fileInfo = new FileInfo(path + @"\" + batName);
@@ -46,18 +46,18 @@ namespace GenerateXSLTBatch
 
                 Console.WriteLine("Merging all the compiled XSLT DLL files...");
                 StreamWriter exeBatFile = File.CreateText(path + @"\" + exeBatName);
-                StringBuilder sbDLLLine = new StringBuilder(__quote(iLMergePath));
-                sbDLLLine.Append(@" /out:" + __quote(dllName) + " ");
-                sbDLLLine = __constructCommandLine(path, sbDLLLine, "*.dll");
+                StringBuilder sbDLLLine = new StringBuilder(Quote(iLMergePath));
+                sbDLLLine.Append(@" /out:" + Quote(dllName) + " ");
+                sbDLLLine = ConstructCommandLine(path, sbDLLLine, "*.dll");
                 exeBatFile.WriteLine(sbDLLLine.ToString());
                 exeBatFile.Close();
                 fileInfo = new FileInfo(path + @"\" + exeBatName);
                 ExecCommand(fileInfo.DirectoryName, fileInfo.FullName, "");
 
                 Console.WriteLine("CleanUp all unused DLLs...");
-                __cleanUpDLLsExceptOne(path, dllName, "*.dll");
-                __cleanUpDLLsExceptOne(path, "", "*.pdb");
-                __cleanUpDLLsExceptOne(path, "", "*.bat");
+                CleanUpDLLsExceptOne(path, dllName, "*.dll");
+                CleanUpDLLsExceptOne(path, "", "*.pdb");
+                CleanUpDLLsExceptOne(path, "", "*.bat");
             }
             catch(Exception ex)
             {
@@ -65,7 +65,7 @@ namespace GenerateXSLTBatch
             }
         }
 
-        private static bool __validateInput(string path, string dllName)
+        private static bool ValidateInput(string path, string dllName)
         {
             DirectoryInfo di = new DirectoryInfo(path);
             if (!di.Exists) return false;
@@ -73,7 +73,7 @@ namespace GenerateXSLTBatch
             if (!dll.Contains(".DLL")) return false;
             return true;
         }
-        private static void __cleanUpDLLsExceptOne(string dirPath,string exceptDLL, string pattern)
+        private static void CleanUpDLLsExceptOne(string dirPath,string exceptDLL, string pattern)
         {
             DirectoryInfo di = new DirectoryInfo(dirPath);
             FileInfo[] fInfos = di.GetFiles(pattern);
@@ -85,26 +85,26 @@ namespace GenerateXSLTBatch
             }
         }
 
-        private static string __getCurrentAssemblyPath()
+        private static string GetCurrentAssemblyPath()
         {
             Assembly asm = Assembly.GetExecutingAssembly();
             string path = asm.Location;
             string s = Path.GetDirectoryName(path);
             return s;
         }
-        private static StringBuilder __constructCommandLine(string path, 
+        private static StringBuilder ConstructCommandLine(string path, 
             StringBuilder commandLine, string pattern)
         {            
             string[] arrFiles = Directory.GetFiles(path, pattern , SearchOption.AllDirectories);
             foreach (string file in arrFiles)
             {
-                commandLine.Append(" " + __quote(Path.GetFileName(file)));
+                commandLine.Append(" " + Quote(Path.GetFileName(file)));
             }
             return commandLine;
         }
 
         //Quotes a value for a batch command line
-        private static string __quote(string value)
+        private static string Quote(string value)
         {
             if (value == null) return "\"\"";
             return "\"" + value.Replace("\"", "").Replace("%", "%%") + "\"";
