@@ -87,10 +87,7 @@ namespace GenerateXSLTBatch
 
         private static string GetCurrentAssemblyPath()
         {
-            Assembly asm = Assembly.GetExecutingAssembly();
-            string path = asm.Location;
-            string s = Path.GetDirectoryName(path);
-            return s;
+            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         }
         private static StringBuilder ConstructCommandLine(string path, 
             StringBuilder commandLine, string pattern)
